@@ -59,12 +59,11 @@ namespace TbtDchInstallerShared
         }
 
         /// <summary>
-        /// Returns the argument as it is, with no quotes added, so paths containing spaces split
-        /// into several arguments.
+        /// Wraps the argument in double quotes, so a path containing spaces stays one argument.
         /// </summary>
         public static string WrapArgWithQuotesForRunProcess(string arg)
         {
-            return arg;
+            return "\"" + arg + "\"";
         }
     }
 }
