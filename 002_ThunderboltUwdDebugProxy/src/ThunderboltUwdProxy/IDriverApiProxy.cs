@@ -1,0 +1,7 @@
+namespace ThunderboltUwdProxy
+{
+    public interface IDriverApiProxy
+    {
+        string GetControlDeviceSymbolicLink();
+    }
+}

@@ -1,0 +1,6 @@
+namespace tbt_drivers_api
+{
+    public class DriverApiInputStream
+    {
+    }
+}
