@@ -25,13 +25,13 @@ namespace TbtDchInstallerShared
 
                 logger?.Log($"Process started");
 
-                // Standard output is read to the end before the timed wait. A process that never
-                // closes its output blocks here, so the timeout does not apply while it is still
-                // writing.
-                string processOutput = process.StandardOutput.ReadToEnd();
+                // Standard output is read in the background, so the timed wait applies while the
+                // process is still writing.
+                var outputReading = process.StandardOutput.ReadToEndAsync();
                 process.WaitForExit(timeoutMs);
                 if (process.HasExited)
                 {
+                    string processOutput = outputReading.Result;
                     logger?.Log($"Finished running process {fileName} with args - {args}");
                     logger?.Log($"--------------------------------------------------------");
                     logger?.Log($"Process output:");
