@@ -33,9 +33,7 @@ namespace TbtDchInstallerShared
             [CallerLineNumber] int line = 0)
         {
             string shortFilePath = _ToShortFileName(filepath);
-            // The "hh" format is a 12-hour clock with no AM/PM marker, so 1 PM and 1 AM print the
-            // same.
-            string log = $"{_name}: {DateTime.Now:hh:mm:ss.fff} [{member}@{shortFilePath}:{line}] {strMessage}";
+            string log = $"{_name}: {DateTime.Now:HH:mm:ss.fff} [{member}@{shortFilePath}:{line}] {strMessage}";
             Console.WriteLine(log);
             // The buffer is null when file storage is off, so the null-conditional call skips it.
             _logBuffer?.Add(log);
@@ -62,9 +60,7 @@ namespace TbtDchInstallerShared
 
         private string _GetLogFileName()
         {
-            // Names are unique only to the second and use a 12-hour clock, so two runs can
-            // overwrite each other's file.
-            return $"{Path.GetTempPath()}\\{_name}_log_{DateTime.Now:yyyy_MM_dd_hh_mm_ss}.txt";
+            return $"{Path.GetTempPath()}\\{_name}_log_{DateTime.Now:yyyy_MM_dd_HH_mm_ss_fff}.txt";
         }
 
         /// <summary>
