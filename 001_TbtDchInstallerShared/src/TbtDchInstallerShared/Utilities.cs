@@ -11,14 +11,14 @@ namespace TbtDchInstallerShared
     {
         public static string GetWixBinariesPath()
         {
-            // Relative to the working directory. The highest directory name in ordinal order wins,
-            // which is not always the highest version.
+            // Relative to the working directory. The package with the highest version in its
+            // directory name wins.
             var wixBinDirs = Directory.GetDirectories(@"..\packages", "*WixSharp.wix.bin*");
             if (wixBinDirs.Length == 0)
             {
                 throw new DirectoryNotFoundException("Wix binaries aren't found in packages");
             }
-            return Path.GetFullPath(wixBinDirs.OrderByDescending(d => d).ElementAt(0) + @"\tools\bin");
+            return Path.GetFullPath(wixBinDirs.OrderByDescending(d => new Version(Regex.Match(Path.GetFileName(d), @"\d+(\.\d+)+").Value)).ElementAt(0) + @"\tools\bin");
         }
 
 
