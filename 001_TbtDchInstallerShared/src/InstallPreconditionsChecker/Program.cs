@@ -108,7 +108,7 @@ namespace InstallPreconditionsChecker
                 }
             }
 
-            return _CompareDriverVersions(versionToBeInstalled, maxDriverVer) < 0 ? true : false;
+            return _CompareDriverVersions(versionToBeInstalled, maxDriverVer) < 0;
         }
 
         private static int _CompareDriverVersions(string first, string second)
