@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Data;
 using System.Linq;
-using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 
 namespace TbtDchInstallerShared

@@ -1,5 +1,4 @@
 using System;
-using ThunderboltUwdProxy;
 using TbtDeviceAdapter;
 
 namespace ThunderboltUwdDebugProxy
@@ -14,7 +13,7 @@ namespace ThunderboltUwdDebugProxy
         private IDeviceAdapter m_controlDeviceAdapter;
         private EventHandler m_mainDeviceRemoved;
                 
-        public ControlDeviceAdapter(IDeviceAdapter mainAdapter, TbtDeviceAdapter.IDeviceAdaptersFactory factory,
+        public ControlDeviceAdapter(IDeviceAdapter mainAdapter, IDeviceAdaptersFactory factory,
             string symbolicLink)
         {
             m_mainAdapter = mainAdapter;
